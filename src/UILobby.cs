@@ -68,6 +68,7 @@ public class UILobby : NetworkBehaviour
 
         // Subscribe to the sceneLoaded event
         SceneManager.sceneLoaded += OnSceneLoaded;
+        NetworkServer.OnDisconnectedEvent += OnDisconnected;
     }
 
     public void ToggleReady()
