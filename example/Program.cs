@@ -16,11 +16,9 @@ if (names.Length < 2 || names.Length > 6)
 
 Table table = Table.Build();
 UILobby lobby = table.lobby;
-uint Id(int seat) => lobby.getPlayerList()[seat].playerId;
 int last = names.Length - 1;
 
 List<string> shown = new List<string>();
-NetworkConnectionToClient Connection(int seat) => NetworkServer.connections.Values.First(c => c.identity.netId == Id(seat));
 string EventList() => string.Join(", ", GameObject.FindObjectOfType<EventHandler>().playerList.Select(p => p.playerName + " #" + p.playerId));
 
 // Prints the step and each line of the table that it changed.
@@ -30,7 +28,7 @@ void Show(string step)
     for (int i = 0; i < lobby.playerList.Count; i++)
     {
         PlayerData p = lobby.playerList[i];
-        GameObject player = GameObject.FindGameObjectsWithTag("Player").FirstOrDefault(o => o.GetComponent<NetworkIdentity>().netId == p.playerId);
+        GameObject player = table.PlayerObject(p.playerId);
         lines.Add($"  {p.playerName}: id {p.playerId}, ready {p.isReady}, active {p.isActive}, portrait {p.portraitNumber}, Lady {p.isLady}, Queen '{p.placeholderQ}', 8s '{p.placeholder8}', seat {p.playerPos}"
             + (player == null ? "" : $", object at {player.transform.position}" + (player.transform.rotation.Equals(Quaternion.identity) ? " turned" : ""))
             + $", lobby card {(table.cards[i].gameObject.activeSelf ? table.cards[i].GetComponent<Image>().sprite.name : "hidden")}");
@@ -57,21 +55,21 @@ lobby.ToggleReady();
 Show("3. " + names[0] + " presses ready");
 lobby.ToggleReady();
 Show("3. " + names[0] + " presses ready again");
-Connection(1).identity.GetComponent<PlayerManager>().SetReady();
+table.Connection(1).identity.GetComponent<PlayerManager>().SetReady();
 Show("3. " + names[1] + " presses ready");
 lobby.TogglePlayerReady(999);
 Show("3. TogglePlayerReady(999), an id that no player has");
 
 for (int i = 0; i < names.Length; i++)
 {
-    lobby.SetPlayerPortrait(i + 1, Id(i), Connection(i));
+    lobby.SetPlayerPortrait(i + 1, table.Id(i), table.Connection(i));
 }
 Show("4. each player chooses the portrait of their seat's number + 1");
-lobby.SetPlayerPortrait(1, Id(last), Connection(last));
+lobby.SetPlayerPortrait(1, table.Id(last), table.Connection(last));
 Show($"4. {names[last]} asks for portrait 1, which {names[0]} holds: refused");
 
 string guid = lobby.playerList[last].guid;
-Connection(last).Disconnect();
+table.Connection(last).Disconnect();
 Show($"6. {names[last]}'s connection closes in the lobby");
 table.Join(names[last], guid);
 Show($"2. {names[last]} comes back with the same guid");
@@ -103,18 +101,18 @@ if (names.Length > 2)
 string ladysQueen = lobby.playerList[drawer].placeholderQ;
 lobby.CardAssignedToPlayer("Q", drawer, "Queen of Diamonds");
 Show($"8. the Lady {names[drawer]} draws the Queen of Diamonds: split the Ladies");
-lobby.LadyGivenToPlayer(Id(0), Id(drawer), ladysQueen);
+lobby.LadyGivenToPlayer(table.Id(0), table.Id(drawer), ladysQueen);
 Show($"8. {names[drawer]} gives the {ladysQueen} to {names[0]}");
-lobby.LadyGivenToPlayer(Id(1), Id(drawer), "Queen of Diamonds");
+lobby.LadyGivenToPlayer(table.Id(1), table.Id(drawer), "Queen of Diamonds");
 Show($"8. {names[drawer]} gives the Queen of Diamonds to {names[1]}");
 
-Connection(last).Disconnect();
+table.Connection(last).Disconnect();
 Show($"6. {names[last]}'s connection closes during the game; the EventHandler lists {EventList()}");
 table.Join(names[last] + " again", guid);
 Show($"2. {names[last]} comes back as '{names[last]} again'; the EventHandler lists {EventList()}");
 
 PlayerData nobody = lobby.getPlayerByPlayerId(999);
-Console.WriteLine($"=== 10. getPlayerByPlayerId(999): '{nobody.playerName}' #{nobody.playerId}; getPlayerByPlayerId({Id(0)}): {lobby.getPlayerByPlayerId(Id(0)).playerName}; getPortraits(): {string.Join(", ", lobby.getPortraits().Select(s => s.name))}");
+Console.WriteLine($"=== 10. getPlayerByPlayerId(999): '{nobody.playerName}' #{nobody.playerId}; getPlayerByPlayerId({table.Id(0)}): {lobby.getPlayerByPlayerId(table.Id(0)).playerName}; getPortraits(): {string.Join(", ", lobby.getPortraits().Select(s => s.name))}");
 
 var deck = new GameObject("Deck").AddComponent<NetworkIdentity>();
 deck.sceneId = 2;

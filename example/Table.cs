@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Cards;
 using Mirror;
@@ -110,6 +111,14 @@ public class Table
         lobby.newPlayerJoined(name, guid, conn.identity.netId);
         return conn;
     }
+
+    public uint Id(int seat) => lobby.playerList[seat].playerId;
+
+    public NetworkConnectionToClient Connection(int seat) => NetworkServer.connections.Values.First(c => c.identity.netId == Id(seat));
+
+    /// <summary>The player's object, or null once it is gone with its connection.</summary>
+    public GameObject PlayerObject(uint netId) =>
+        GameObject.FindGameObjectsWithTag("Player").FirstOrDefault(o => o.GetComponent<NetworkIdentity>().netId == netId);
 
     static GameObject Child(string name, GameObject parent)
     {

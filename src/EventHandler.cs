@@ -57,7 +57,6 @@ public class EventHandler : NetworkBehaviour
     [ClientRpc]
     void RpcShowEvent(string text)
     {
-        Debug.Log(text);
         GameObject.Find("EventText").GetComponent<Text>().text = text;
     }
 }

@@ -19,9 +19,5 @@ public class LobbyPlayerCard : MonoBehaviour
         {
             portrait.sprite = UILobby.instance.getPortraits()[portraitNum];
         }
-        else
-        {
-            Debug.Log("Portrait " + portraitNum + " is taken");
-        }
     }
 }

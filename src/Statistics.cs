@@ -6,7 +6,7 @@ using Mirror;
 /// </summary>
 public class Statistics : NetworkBehaviour
 {
-    public List<PlayerStats> playerStats = new List<PlayerStats>();
+    public List<PlayerStats> playerStats;
 
     [Server]
     public void InitializeStatistics()

@@ -18,14 +18,7 @@ static class Host
         return table;
     }
 
-    public static uint Id(this Table table, int seat) => table.lobby.playerList[seat].playerId;
     public static PlayerData Seat(this Table table, int seat) => table.lobby.playerList[seat];
-
-    public static NetworkConnectionToClient Connection(this Table table, int seat) =>
-        NetworkServer.connections.Values.First(c => c.identity.netId == table.Id(seat));
-
-    public static GameObject PlayerObject(this Table table, int seat) =>
-        GameObject.FindGameObjectsWithTag("Player").First(o => o.GetComponent<NetworkIdentity>().netId == table.Id(seat));
 
     public static Vector3 At(string objectName) => GameObject.Find(objectName).transform.position;
 }
@@ -69,8 +62,8 @@ public class SceneTests
         for (int seat = 0; seat < names.Length; seat++)
         {
             Assert.Equal(names[seat], ((GameObject)typeof(ViewManager).GetField(labels[seat]).GetValue(table.view)).GetComponent<Text>().text);
-            Assert.Equal(table.Seat(seat).playerPos, table.PlayerObject(seat).transform.position);
-            Assert.Equal(turned.Contains(seat), table.PlayerObject(seat).transform.rotation.Equals(Quaternion.identity));
+            Assert.Equal(table.Seat(seat).playerPos, table.PlayerObject(table.Id(seat)).transform.position);
+            Assert.Equal(turned.Contains(seat), table.PlayerObject(table.Id(seat)).transform.rotation.Equals(Quaternion.identity));
         }
 
         Assert.Equal(new[] { "EventHandler(Clone)", "Statistics(Clone)" }, table.lobby.spawnedObjects.Select(o => o.name));
@@ -132,10 +125,13 @@ public class LobbyTests
         Assert.Equal(new[] { "Ann", "Bob" }, events.playerList.Select(p => p.playerName));
 
         uint newId = table.Join("Cathy", guid).identity.netId;
-        table.Join("Dan", "dan");
-        Assert.Equal(new[] { "Ann", "Bob", "Cathy", "Dan" }, events.playerList.Select(p => p.playerName));
-        Assert.Equal(newId, events.playerList[2].playerId);
-        Assert.Equal(guid, events.playerList[2].guid);
+        Assert.Equal(new[] { "Ann", "Bob", "Cathy" }, events.playerList.Select(p => p.playerName));
+        Assert.Equal((newId, guid), (events.playerList[2].playerId, events.playerList[2].guid));
+
+        // Bob's client comes back before his old connection is seen to close: his entry is kept, renamed.
+        uint robertId = table.Join("Robert", table.Seat(1).guid).identity.netId;
+        Assert.Equal(new[] { "Ann", "Robert", "Cathy" }, events.playerList.Select(p => p.playerName));
+        Assert.Equal(robertId, events.playerList[1].playerId);
     }
 
     [Fact]
@@ -282,10 +278,10 @@ public class LadyTests
 
         table.lobby.LadyGivenToPlayer(table.Id(2), table.Id(1), "Queen of Spades");
         Assert.True(table.Seat(2).isLady);
-        Assert.Equal(table.PlayerObject(2).transform.GetChild(0).position, Host.At("Queen of Spades"));
+        Assert.Equal(table.PlayerObject(table.Id(2)).transform.GetChild(0).position, Host.At("Queen of Spades"));
         table.lobby.LadyGivenToPlayer(table.Id(0), table.Id(1), "Queen of Diamonds");
         Assert.Equal(new[] { true, false, true }, table.lobby.playerList.Select(p => p.isLady));
-        Assert.Equal(table.PlayerObject(0).transform.GetChild(0).position, Host.At("Queen of Diamonds"));
+        Assert.Equal(table.PlayerObject(table.Id(0)).transform.GetChild(0).position, Host.At("Queen of Diamonds"));
         Assert.Equal("The Ladies are Cat and Ann", table.eventText.text);
     }
 
@@ -300,7 +296,7 @@ public class LadyTests
 
         Assert.Equal(new[] { false, true, true }, table.lobby.playerList.Select(p => p.isLady));
         Assert.Equal("Queen of Diamonds", table.Seat(1).placeholderQ);
-        Assert.Equal(table.PlayerObject(1).transform.GetChild(0).position, Host.At("Queen of Diamonds"));
+        Assert.Equal(table.PlayerObject(table.Id(1)).transform.GetChild(0).position, Host.At("Queen of Diamonds"));
         Assert.Equal("The Ladies are Cat and Bob", table.eventText.text);
     }
 }
