@@ -42,7 +42,6 @@ namespace Mirror
         public uint netId;
         /// <summary>Set on the objects that a scene holds; 0 on prefabs and their instances.</summary>
         public ulong sceneId;
-        public NetworkConnectionToClient connectionToClient;
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -50,7 +49,6 @@ namespace Mirror
         public NetworkIdentity netIdentity => GetComponent<NetworkIdentity>();
         public uint netId => netIdentity.netId;
         public bool isServer => NetworkServer.active && netId != 0;
-        public NetworkConnectionToClient connectionToClient => netIdentity.connectionToClient;
         public virtual void OnStartLocalPlayer() { }
     }
 
@@ -85,7 +83,6 @@ namespace Mirror
             connections[conn.connectionId] = conn;
             Spawn(player);
             conn.identity = player.GetComponent<NetworkIdentity>();
-            conn.identity.connectionToClient = conn;
             if (conn == localConnection)
             {
                 foreach (NetworkBehaviour behaviour in player.GetComponents<NetworkBehaviour>()) behaviour.OnStartLocalPlayer();
