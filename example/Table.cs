@@ -64,15 +64,7 @@ public class Table
         Set(table.view, "snitchingWindow", table.snitchingWindow);
 
         // Prefabs are kept inactive, out of the world's searches, as assets are.
-        var eventPrefab = new GameObject("EventHandler");
-        eventPrefab.AddComponent<NetworkIdentity>();
-        eventPrefab.AddComponent<EventHandler>();
-        var statisticsPrefab = new GameObject("Statistics");
-        statisticsPrefab.AddComponent<NetworkIdentity>();
-        statisticsPrefab.AddComponent<Statistics>();
-        eventPrefab.SetActive(false);
-        statisticsPrefab.SetActive(false);
-        Set(new GameObject("Spawner").AddComponent<Spawner>(), "scriptPrefabs", new[] { eventPrefab, statisticsPrefab });
+        Set(new GameObject("Spawner").AddComponent<Spawner>(), "scriptPrefabs", new[] { Prefab<EventHandler>(), Prefab<Statistics>() });
 
         table.eventText = new GameObject("EventText").AddComponent<Text>();
         table.discardPile = new GameObject("DiscardPile");
@@ -119,6 +111,15 @@ public class Table
     /// <summary>The player's object, or null once it is gone with its connection.</summary>
     public GameObject PlayerObject(uint netId) =>
         GameObject.FindGameObjectsWithTag("Player").FirstOrDefault(o => o.GetComponent<NetworkIdentity>().netId == netId);
+
+    static GameObject Prefab<T>() where T : NetworkBehaviour, new()
+    {
+        var prefab = new GameObject(typeof(T).Name);
+        prefab.AddComponent<NetworkIdentity>();
+        prefab.AddComponent<T>();
+        prefab.SetActive(false);
+        return prefab;
+    }
 
     static GameObject Child(string name, GameObject parent)
     {

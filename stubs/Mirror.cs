@@ -78,7 +78,7 @@ namespace Mirror
 
         /// <summary>The client's connection is taken in with its player, and the host's own player
         /// is started as the local player.</summary>
-        public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
+        public static void AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
         {
             connections[conn.connectionId] = conn;
             Spawn(player);
@@ -87,7 +87,6 @@ namespace Mirror
             {
                 foreach (NetworkBehaviour behaviour in player.GetComponents<NetworkBehaviour>()) behaviour.OnStartLocalPlayer();
             }
-            return true;
         }
 
         public static void Shutdown()

@@ -43,8 +43,7 @@ namespace UnityEngine
         public static implicit operator bool(Object target) => target is not null;
 
         /// <summary>Like the engine, finds only objects that are active in the world.</summary>
-        public static T FindObjectOfType<T>() where T : Object =>
-            GameObject.all.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => GameObject.ActiveComponents().OfType<T>().FirstOrDefault();
 
         /// <summary>Nothing is unloaded here when a scene loads, so every object is kept already.</summary>
         public static void DontDestroyOnLoad(Object target) { }
@@ -81,6 +80,8 @@ namespace UnityEngine
             transform = new Transform { gameObject = this };
             all.Add(this);
         }
+
+        internal static IEnumerable<Component> ActiveComponents() => all.Where(o => o.activeInHierarchy).SelectMany(o => o.components);
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => activeSelf = value;
@@ -162,8 +163,7 @@ namespace UnityEngine.SceneManagement
         /// behaviour not yet started gets its Start, then sceneLoaded is raised.</summary>
         public static void LoadScene(string sceneName)
         {
-            foreach (MonoBehaviour behaviour in GameObject.all.Where(o => o.activeInHierarchy).SelectMany(o => o.components)
-                         .OfType<MonoBehaviour>().Where(b => !b.started).ToList())
+            foreach (MonoBehaviour behaviour in GameObject.ActiveComponents().OfType<MonoBehaviour>().Where(b => !b.started).ToList())
             {
                 behaviour.started = true;
                 behaviour.GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(behaviour, null);
