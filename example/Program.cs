@@ -71,8 +71,12 @@ Show($"4. {names[last]} asks for portrait 1, which {names[0]} holds: refused");
 string guid = lobby.playerList[last].guid;
 table.Connection(last).Disconnect();
 Show($"6. {names[last]}'s connection closes in the lobby");
+var waiting = new NetworkConnectionToClient(99);
+NetworkServer.connections[waiting.connectionId] = waiting;
 table.Join(names[last], guid);
-Show($"2. {names[last]} comes back with the same guid");
+Show($"2. {names[last]} comes back with the same guid while another client is connected with no player yet");
+waiting.Disconnect();
+Show("6. that client's connection closes before it has a player");
 
 lobby.StartGame();
 Show("5. " + names[0] + " presses start");

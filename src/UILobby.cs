@@ -151,7 +151,7 @@ public class UILobby : NetworkBehaviour
     public void newPlayerJoined(String name, String guid, uint netId)
     {
         bool isNew = true;
-        var p1 = NetworkServer.connections.FirstOrDefault(c => c.Value.identity.netId == netId);
+        var p1 = NetworkServer.connections.FirstOrDefault(c => c.Value.identity != null && c.Value.identity.netId == netId);
         NetworkConnectionToClient conn = p1.Value;
         for (int i = 0; i < playerList.Count; i++)
         {
@@ -233,7 +233,7 @@ public class UILobby : NetworkBehaviour
         Debug.Log("OnDisconnected fired");
         for (int i = 0; i < playerList.Count; i++)
         {
-            if (playerList[i].playerId == conn.identity.netId)
+            if (conn.identity != null && playerList[i].playerId == conn.identity.netId)
             {
                 playerList[i] = new PlayerData
                 {

@@ -107,7 +107,11 @@ public class LobbyTests
         table.lobby.SetPlayerPortrait(2, table.Id(1), table.Connection(1));
         string guid = table.Seat(1).guid;
         table.Connection(1).Disconnect();
+        // Another client has connected but has no player yet; it leaves before it has one.
+        var waiting = new NetworkConnectionToClient(99);
+        NetworkServer.connections[waiting.connectionId] = waiting;
         uint newId = table.Join("Robert", guid).identity.netId;
+        waiting.Disconnect();
 
         Assert.Equal(2, table.lobby.playerList.Count);
         PlayerData robert = table.Seat(1);
