@@ -71,6 +71,12 @@ public class UILobby : NetworkBehaviour
         NetworkServer.OnDisconnectedEvent += OnDisconnected;
     }
 
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        NetworkServer.OnDisconnectedEvent -= OnDisconnected;
+    }
+
     public void ToggleReady()
     {
         PlayerManager.localPlayer.SetReady();
@@ -110,7 +116,7 @@ public class UILobby : NetworkBehaviour
     public void RemoveSpawnedObjectFromList(GameObject gameObject)
     {
         Debug.Log("Removing object from list");
-        Debug.Log(gameObject.name);
+        if (gameObject != null) Debug.Log(gameObject.name);
         if (gameObject != null && this.spawnedObjects.Contains(gameObject))
         {
             this.spawnedObjects.Remove(gameObject);
