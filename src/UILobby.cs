@@ -181,6 +181,8 @@ public class UILobby : NetworkBehaviour
                     guid = playerList[i].guid,
                     portraitNumber = playerList[i].portraitNumber
                 };
+                if (firstLady.guid == guid) firstLady.playerId = netId;
+                if (secondLady.guid == guid) secondLady.playerId = netId;
                 break;
             }
         }

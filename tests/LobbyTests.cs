@@ -269,6 +269,20 @@ public class LadyTests
     }
 
     [Fact]
+    public void ALadyWhoRejoinsUnderANewIdStillLosesHerPlaceToTheNextQueen()
+    {
+        Table table = Game();
+        table.lobby.CardAssignedToPlayer("Q", 1, "Queen of Hearts");
+        table.lobby.CardAssignedToPlayer("Q", 2, "Queen of Spades");
+        string guid = table.Seat(1).guid;
+        table.Connection(1).Disconnect();
+        table.Join("Bob", guid);
+        table.lobby.CardAssignedToPlayer("Q", 0, "Queen of Clubs");
+        Assert.Equal(new[] { true, false, true }, table.lobby.playerList.Select(p => p.isLady));
+        Assert.Equal(table.discardPile.transform.position, Host.At("Queen of Hearts"));
+    }
+
+    [Fact]
     public void ALadyDrawingAQueenSplitsTheLadiesAndTheQueensHandedOutMakeTwoNew()
     {
         Table table = Game();
