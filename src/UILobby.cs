@@ -203,7 +203,7 @@ public class UILobby : NetworkBehaviour
             };
             playerList.Add(player);
             if (conn != null){
-                connectionToId.Add(guid, conn); 
+                connectionToId[guid] = conn;
             }
         }
         PlacePlayers();

@@ -184,12 +184,15 @@ public class LobbyTests
     {
         Table table = Host.Start("Ann", "Bob", "Cat");
         uint bob = table.Id(1);
+        string guid = table.Seat(1).guid;
         table.Connection(1).Disconnect();
         Assert.Equal(new[] { true, false, true }, table.lobby.playerList.Select(p => p.isActive));
         Assert.Equal(new[] { true, false, true }, table.cards.Take(3).Select(c => c.gameObject.activeSelf));
 
         table.lobby.PlayerDisconnected(bob);
         Assert.Equal(new[] { "Ann", "Cat" }, table.lobby.playerList.Select(p => p.playerName));
+        table.Join("Bob", guid);
+        Assert.Equal(new[] { "Ann", "Cat", "Bob" }, table.lobby.playerList.Select(p => p.playerName));
     }
 
     [Fact]
