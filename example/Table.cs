@@ -98,9 +98,17 @@ public class Table
         Child("QueenSpot", player).transform.localPosition = new Vector3(0f, 2f, 0f);
         NetworkConnectionToClient conn = NetworkServer.localConnection.identity == null
             ? NetworkServer.localConnection
-            : new NetworkConnectionToClient(++connectionCount);
+            : Connect();
         NetworkServer.AddPlayerForConnection(conn, player);
         lobby.newPlayerJoined(name, guid, conn.identity.netId);
+        return conn;
+    }
+
+    /// <summary>A client's connection, taken in by the server before the client has a player.</summary>
+    public NetworkConnectionToClient Connect()
+    {
+        var conn = new NetworkConnectionToClient(++connectionCount);
+        NetworkServer.connections[conn.connectionId] = conn;
         return conn;
     }
 

@@ -108,8 +108,7 @@ public class LobbyTests
         string guid = table.Seat(1).guid;
         table.Connection(1).Disconnect();
         // Another client has connected but has no player yet; it leaves before it has one.
-        var waiting = new NetworkConnectionToClient(99);
-        NetworkServer.connections[waiting.connectionId] = waiting;
+        var waiting = table.Connect();
         uint newId = table.Join("Robert", guid).identity.netId;
         waiting.Disconnect();
 
