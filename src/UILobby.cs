@@ -157,15 +157,13 @@ public class UILobby : NetworkBehaviour
     public void newPlayerJoined(String name, String guid, uint netId)
     {
         bool isNew = true;
-        var p1 = NetworkServer.connections.FirstOrDefault(c => c.Value.identity != null && c.Value.identity.netId == netId);
-        NetworkConnectionToClient conn = p1.Value;
+        NetworkConnectionToClient conn = NetworkServer.connections.FirstOrDefault(c => c.Value.identity != null && c.Value.identity.netId == netId).Value;
         for (int i = 0; i < playerList.Count; i++)
         {
-			foreach(string cd in connectionToId.Keys)
-			{
-	    		NetworkConnectionToClient n = connectionToId[cd];
-                Debug.Log(cd + ": " + n );
-			}
+            foreach (string knownGuid in connectionToId.Keys)
+            {
+                Debug.Log(knownGuid + ": " + connectionToId[knownGuid]);
+            }
             if (guid == playerList[i].guid) { 
                 isNew = false;
                 playerList[i] = new PlayerData
