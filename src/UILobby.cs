@@ -648,11 +648,10 @@ public class UILobby : NetworkBehaviour
                 return player;
             }
         }
-        PlayerData emptyPlayer = new PlayerData
+        return new PlayerData
         {
 
         };
-        return emptyPlayer;
     }
 
     [Server]
